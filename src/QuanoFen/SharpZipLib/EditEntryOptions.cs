@@ -1,0 +1,7 @@
+namespace SharpZipLib
+{
+    public enum EditEntryOptions
+    {
+        Delete
+    }
+}
