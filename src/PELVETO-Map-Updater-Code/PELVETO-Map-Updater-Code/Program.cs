@@ -47,7 +47,7 @@ namespace QuanoFen
 
             try
             {
-                Form1.RemoveDirectory(Path.GetTempPath() + "PELVETO Map Updater\\");
+                Form1.RemoveDirectory(Path.GetTempPath() + "PELVETO Map Manager\\");
             }
             catch (Exception)
             {
