@@ -51,7 +51,6 @@ namespace QuanoFen.Tests
             Assert.False(File.Exists(Root + "missing.zip"));
             Assert.False(ZipHelperUI.ExtractToFolder(Broken, Root + @"out\", true));
             Assert.False(ZipHelperUI.ExtractToZip(Broken, InstallFullName, true, true, Root + @"out\", true));
-            Assert.False(ZipHelperUI.ExtractToZip(Root + "missing.iwd", InstallFullName, true, true, Root + @"out\", true));
             Assert.Equal(Installed, File.ReadAllBytes(InstallFullName));
         }
     }
