@@ -48,5 +48,20 @@ namespace QuanoFen.Tests
             Assert.Equal("e9a2e75f784ff63c9d2f6954a69e213c", MD5Complete.GetMd5Directory(Folder));
             Assert.Null(MD5Complete.GetMd5Directory(Root + "missing"));
         }
+
+        [Fact]
+        public void GetMd5DirectoryIsNullWhileAFileInItCanNotBeRead()
+        {
+            string Folder = Root + "maps";
+            string PatchPath = Path.Combine(Folder + @"\", "nazi_zombie_x_patch.ff");
+            Directory.CreateDirectory(Folder + @"\");
+            File.WriteAllText(PatchPath, "patch data");
+
+            Assert.NotNull(MD5Complete.GetMd5Directory(Folder));
+            using (new FileStream(PatchPath, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assert.Null(MD5Complete.GetMd5Directory(Folder));
+            }
+        }
     }
 }

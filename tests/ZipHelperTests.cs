@@ -54,6 +54,20 @@ namespace QuanoFen.Tests
         }
 
         [Fact]
+        public void ExtractionsKeepTheOuterFilesWhenAnInnerArchiveIsEmptyOrBroken()
+        {
+            byte[] Zip = MakeZip("Mod/map_patch.ff", "patch", "Mod/empty.iwd", new ZipHelper().GetZip(), "Mod/broken.zip", "not a zip");
+            ZipHelper ZH = new ZipHelper(Zip);
+
+            List<MemoryFile> Files = ZH.Extract();
+
+            Assert.Equal(new[] { "map_patch.ff", "empty.iwd", "broken.zip" }, Files.Select(F => F.FileName));
+            Assert.Empty(Files[1].Files);
+            Assert.Empty(ZH.ExtractSingle("Mod/empty.iwd").Files);
+            Assert.Equal("not a zip", Encoding.UTF8.GetString(ZH.ExtractSingle("Mod/broken.zip").Bytes));
+        }
+
+        [Fact]
         public void InsertAddsEntriesAndMergeReplacesSameNamedOnesKeepingTheOthers()
         {
             string FileToAdd = Root + "map_patch.ff";

@@ -44,7 +44,7 @@ namespace QuanoFen
 
         public void StartDownload()
         {
-            if (PDownloadIsActive)
+            if (PDownloadIsActive || DownloadGettingResponse)
             {
                 return;
             }
@@ -63,10 +63,11 @@ namespace QuanoFen
 
         public bool StopDownload(bool DeleteDownload = true)
         {
-            if (!PDownloadIsActive)
+            if (!PDownloadIsActive && !DownloadGettingResponse)
             {
                 return true;
             }
+            bool WasCounted = PDownloadIsActive;
             KbpsTicker.Stop();
 
             DownloadIsPaused = true;
@@ -107,7 +108,7 @@ namespace QuanoFen
                 }
             }
 
-            if (Globals.ActiveDownloadCount > 0)
+            if (WasCounted && Globals.ActiveDownloadCount > 0)
             {
                 Globals.ActiveDownloadCount--;
             }
@@ -154,10 +155,15 @@ namespace QuanoFen
                 request.Timeout = 15000;
                 response = request.GetResponse();
             }
+            catch (ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception)
             {
                 MessageBox.Show("Could not accsess the file requested. Please try again later.", "Downloading Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 PDownloadFailed = true;
+                DownloadGettingResponse = false;
                 KbpsTicker.Stop();
                 if (Connect != null && EnableEventHandlers)
                 {
@@ -202,6 +208,10 @@ namespace QuanoFen
                         KbpsTicker.Stop();
                         fileStream.Close();
                         File.Delete(SavePathAndName);
+                        if (Globals.ActiveDownloadCount > 0)
+                        {
+                            Globals.ActiveDownloadCount--;
+                        }
                         if (Connect != null && EnableEventHandlers)
                         {
                             Connect(this);
@@ -229,6 +239,10 @@ namespace QuanoFen
                                 KbpsTicker.Stop();
                                 fileStream.Close();
                                 File.Delete(SavePathAndName);
+                                if (Globals.ActiveDownloadCount > 0)
+                                {
+                                    Globals.ActiveDownloadCount--;
+                                }
                                 if (Connect != null && EnableEventHandlers)
                                 {
                                     Connect(this);
@@ -247,6 +261,10 @@ namespace QuanoFen
                                 KbpsTicker.Stop();
                                 fileStream.Close();
                                 File.Delete(SavePathAndName);
+                                if (Globals.ActiveDownloadCount > 0)
+                                {
+                                    Globals.ActiveDownloadCount--;
+                                }
                                 if (Connect != null && EnableEventHandlers)
                                 {
                                     Connect(this);

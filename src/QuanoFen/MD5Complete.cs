@@ -45,6 +45,10 @@ namespace QuanoFen
                 {
                     FileMD5s.Add(GetMD5File(item));
                 }
+                if (FileMD5s.Contains(null))
+                {
+                    return null;
+                }
 
                 FileMD5s.Add(Path.GetFileName(path));
                 return MergeMD5s(FileMD5s.ToArray());

@@ -82,7 +82,7 @@ namespace SharpZipLib
                     {
                         MF.IsZip = true;
                         ZipHelper ZH = new ZipHelper(MF.Bytes);
-                        MF.Files = ZH.Extract(null).ToArray();
+                        MF.Files = (ZH.Extract(null) ?? new List<MemoryFile>()).ToArray();
                     }
                     Files.Add(MF);
                 }
@@ -156,7 +156,7 @@ namespace SharpZipLib
                 {
                     MF.IsZip = true;
                     ZipHelper ZH = new ZipHelper(MF.Bytes);
-                    MF.Files = ZH.Extract(null).ToArray();
+                    MF.Files = (ZH.Extract(null) ?? new List<MemoryFile>()).ToArray();
                 }
                 ZIS.Close();
                 mStream.Close();
