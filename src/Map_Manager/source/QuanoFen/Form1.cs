@@ -553,7 +553,7 @@ namespace QuanoFen
         {
             Microsoft.Win32.RegistryKey codreg = null;
             codreg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Activision\Call of Duty WAW");
-            string path = Convert.ToString(codreg.GetValue("InstallPath"));
+            string path = Convert.ToString(codreg?.GetValue("InstallPath"));
             if (String.IsNullOrWhiteSpace(path))
             {
                 path = "";
@@ -564,7 +564,7 @@ namespace QuanoFen
         {
             Microsoft.Win32.RegistryKey codreg = null;
             codreg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Activision\Call of Duty WAW");
-            string path = Convert.ToString(codreg.GetValue("EXEStringS"));
+            string path = Convert.ToString(codreg?.GetValue("EXEStringS"));
             if (String.IsNullOrWhiteSpace(path))
             {
                 path = "";
@@ -574,7 +574,7 @@ namespace QuanoFen
 
         private string GetActualDirectoryPath(string path)
         {
-            if (path[path.Length - 1] != '\\')
+            if (path != "" && path[path.Length - 1] != '\\')
             {
                 path += @"\";
             }
@@ -894,7 +894,7 @@ namespace QuanoFen
             DisableXButton(true);
 
             string CurrentDir = System.Windows.Forms.Application.ExecutablePath;
-            string NewDir = GetActualDirectoryPath(Directory.GetCurrentDirectory()) + "Program Update.exe";
+            string NewDir = GetActualDirectoryPath(Path.GetDirectoryName(CurrentDir)) + "Program Update.exe";
             string NewRename = Path.ChangeExtension(Path.GetFileName(CurrentDir), ".exe");
 
             string TheCommand = "";
@@ -903,7 +903,7 @@ namespace QuanoFen
             {
                 TheCommand += "Del \"" + CurrentDir + "\" & ";
             }
-            TheCommand += "move \"" + TempSavePath + "Program Update.exe" + "\" \"" + Directory.GetCurrentDirectory() + "\" & ";
+            TheCommand += "move \"" + TempSavePath + "Program Update.exe" + "\" \"" + Path.GetDirectoryName(CurrentDir) + "\" & ";
             TheCommand += "rename \"" + NewDir + "\" \"" + NewRename + "\" & ";
             TheCommand += "\"" + CurrentDir + "\"";
 
@@ -1083,7 +1083,7 @@ namespace QuanoFen
 
             foreach (MapInfo Map in Maps)
             {
-                if (Map.IsBetaRelease && !IsBetaTester)
+                if ((Map.IsBetaRelease && !IsBetaTester) || Map.Versions.Count == 0)
                 {
                     continue;
                 }
@@ -1239,6 +1239,10 @@ namespace QuanoFen
                             break;
                         case "Root":
                             InstallPath = GetRootFolder();
+                            if (InstallPath == "")
+                            {
+                                throw new Exception();
+                            }
                             FolderToCheck = UnzippedFolderPath + @"Root\";
                             break;
                         default:
