@@ -276,7 +276,7 @@ namespace QuanoFen
                                 return;
                             }
 
-                            PTotalBytesRead += Convert.ToInt64(size);
+                            PTotalBytesRead += size;
                             PProgress = Convert.ToInt32((PTotalBytesRead * 100) / response.ContentLength);
                             if (Connect != null && EnableEventHandlers)
                             {

@@ -127,8 +127,7 @@ namespace SharpZipLib
                 MemoryStream mStream = new MemoryStream(Zip);
                 ZipInputStream ZIS = new ZipInputStream(mStream);
                 ZipFile ZF = new ZipFile(mStream);
-                ZipEntry ZE = null;
-                ZE = ZF.GetEntry(EntryNameToExtract);
+                ZipEntry ZE = ZF.GetEntry(EntryNameToExtract);
                 MemoryFile MF = new MemoryFile();
                 MF.FileName = Path.GetFileName(ZE.Name);
                 MF.RelativePath = Path.GetDirectoryName(ZE.Name);
@@ -448,7 +447,6 @@ namespace SharpZipLib
                 s.Write(NewZip, 0, NewZip.Length);
                 s.Flush();
                 s.Close();
-                s = null;
 
                 return true;
             }

@@ -63,12 +63,11 @@ namespace QuanoFen
             float fl = 1.222f;
             string original = Convert.ToString(fl);
             int tester = original.IndexOf('.');
-            int tester_restorePoint = tester;
             if (tester != -1)
             {
-                if ((original.Length - (tester_restorePoint + 1)) > 1)
+                if ((original.Length - (tester + 1)) > 1)
                 {
-                    original = original.Insert(tester_restorePoint + 2, @".");
+                    original = original.Insert(tester + 2, @".");
                 }
             }
             Console.WriteLine(original);
@@ -494,7 +493,7 @@ namespace QuanoFen
             WebResponse WResp = null;
             try
             {
-                WResp = (WebResponse)WReq.GetResponse();
+                WResp = WReq.GetResponse();
                 
             }
             catch (Exception ex)
@@ -507,8 +506,7 @@ namespace QuanoFen
         {
             try
             {
-                MethodInvoker method = null;
-                if (method == null) method = () =>
+                MethodInvoker method = () =>
                 {
                     invoke();
                 };
@@ -551,8 +549,7 @@ namespace QuanoFen
         // Links To Registry Values
         private string GetRootFolder()
         {
-            Microsoft.Win32.RegistryKey codreg = null;
-            codreg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Activision\Call of Duty WAW");
+            Microsoft.Win32.RegistryKey codreg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Activision\Call of Duty WAW");
             string path = Convert.ToString(codreg?.GetValue("InstallPath"));
             if (String.IsNullOrWhiteSpace(path))
             {
@@ -562,8 +559,7 @@ namespace QuanoFen
         }
         private string GetCodExe()
         {
-            Microsoft.Win32.RegistryKey codreg = null;
-            codreg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Activision\Call of Duty WAW");
+            Microsoft.Win32.RegistryKey codreg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Activision\Call of Duty WAW");
             string path = Convert.ToString(codreg?.GetValue("EXEStringS"));
             if (String.IsNullOrWhiteSpace(path))
             {
@@ -835,12 +831,11 @@ namespace QuanoFen
             try
             {
                 int tester = TheUpdateVersionString.IndexOf('.');
-                int tester_restorePoint = tester;
                 if (tester != -1)
                 {
-                    if ((TheUpdateVersionString.Length - (tester_restorePoint + 1)) > 1)
+                    if ((TheUpdateVersionString.Length - (tester + 1)) > 1)
                     {
-                        TheUpdateVersionString = TheUpdateVersionString.Insert(tester_restorePoint + 2, @".");
+                        TheUpdateVersionString = TheUpdateVersionString.Insert(tester + 2, @".");
                     }
                 }
             }
