@@ -14,7 +14,7 @@ namespace QuanoFen
     {
         private Timer KbpsTicker = new Timer();
 
-        private int DownloadingSpeed = 10000;
+        private int BufferSize = 10000;
         private bool PDownloadIsActive = false;
         private bool PDownloadIsForceStopped = false;
         public bool DownloadIsActive { get { return this.PDownloadIsActive; } }
@@ -189,7 +189,7 @@ namespace QuanoFen
             {
                 using (FileStream fileStream = File.Create(SavePathAndName))
                 {
-                    byte[] buffer = new byte[DownloadingSpeed];
+                    byte[] buffer = new byte[BufferSize];
 
                     while (DownloadIsPaused)
                     {
@@ -198,7 +198,7 @@ namespace QuanoFen
                     int size = 0;
                     try
                     {
-                        size = inputStream.Read(buffer, 0, DownloadingSpeed);
+                        size = inputStream.Read(buffer, 0, BufferSize);
                     }
                     catch (IOException)
                     {
@@ -229,7 +229,7 @@ namespace QuanoFen
                             fileStream.Write(buffer, 0, size);
                             try
                             {
-                                size = inputStream.Read(buffer, 0, DownloadingSpeed);
+                                size = inputStream.Read(buffer, 0, BufferSize);
                             }
                             catch (WebException)
                             {

@@ -62,12 +62,12 @@ namespace QuanoFen
             // Formatting a float
             float fl = 1.222f;
             string original = Convert.ToString(fl);
-            int tester = original.IndexOf('.');
-            if (tester != -1)
+            int DotIndex = original.IndexOf('.');
+            if (DotIndex != -1)
             {
-                if ((original.Length - (tester + 1)) > 1)
+                if ((original.Length - (DotIndex + 1)) > 1)
                 {
-                    original = original.Insert(tester + 2, @".");
+                    original = original.Insert(DotIndex + 2, @".");
                 }
             }
             Console.WriteLine(original);
@@ -830,12 +830,12 @@ namespace QuanoFen
             // Formatting String
             try
             {
-                int tester = TheUpdateVersionString.IndexOf('.');
-                if (tester != -1)
+                int DotIndex = TheUpdateVersionString.IndexOf('.');
+                if (DotIndex != -1)
                 {
-                    if ((TheUpdateVersionString.Length - (tester + 1)) > 1)
+                    if ((TheUpdateVersionString.Length - (DotIndex + 1)) > 1)
                     {
-                        TheUpdateVersionString = TheUpdateVersionString.Insert(tester + 2, @".");
+                        TheUpdateVersionString = TheUpdateVersionString.Insert(DotIndex + 2, @".");
                     }
                 }
             }
@@ -967,13 +967,13 @@ namespace QuanoFen
                 }
             }
 
-            bool CollapseMod3ndParty = false;
+            bool ExpandThirdParty = false;
             TreeNode[] QueryNode = MapListView.Nodes.Find("ThirdParty", false);
             if (QueryNode.Length > 0)
             {
                 if (QueryNode[0].IsExpanded)
                 {
-                    CollapseMod3ndParty = true;
+                    ExpandThirdParty = true;
                 }
             }
 
@@ -983,7 +983,7 @@ namespace QuanoFen
             ((TextBlockScrollingWPF)MapDescriptionHost.Child).description.Text = "";
             MapPicture.Image = null;
 
-            List<MapVersions> Mod3ndParty = new List<MapVersions>();
+            List<MapVersions> NewVersions = new List<MapVersions>();
             foreach (MapInfo Map in Maps)
             {
                 if (Map.IsBetaRelease && !IsBetaTester)
@@ -1006,11 +1006,11 @@ namespace QuanoFen
                     continue;
                 }
 
-                Mod3ndParty.Add(Map.Versions[FilePlace + 1]);
+                NewVersions.Add(Map.Versions[FilePlace + 1]);
             }
             TreeNode ThirdParty = new TreeNode("Featured Non-PELVETO Maps");
 
-            foreach (MapVersions Version in Mod3ndParty)
+            foreach (MapVersions Version in NewVersions)
             {
                 TreeNode TheTreeNode = new TreeNode();
                 if (Version.Version % 1 == 0)
@@ -1040,7 +1040,7 @@ namespace QuanoFen
             {
                 ThirdParty.Name = "ThirdParty";
                 MapListView.Nodes.Add(ThirdParty);
-                if (CollapseMod3ndParty == true)
+                if (ExpandThirdParty == true)
                 {
                     ThirdParty.Expand();
                 }
@@ -1058,13 +1058,13 @@ namespace QuanoFen
         }
         private void MapListShowAll() // Repopulates the map list with all ones. Not only ones that need to be updated.
         {
-            bool CollapseMod3ndParty = false;
+            bool ExpandThirdParty = false;
             TreeNode[] QueryNode = MapListView.Nodes.Find("ThirdParty", false);
             if (QueryNode.Length > 0)
             {
                 if (QueryNode[0].IsExpanded)
                 {
-                    CollapseMod3ndParty = true;
+                    ExpandThirdParty = true;
                 }
             }
 
@@ -1114,7 +1114,7 @@ namespace QuanoFen
             {
                 ThirdParty.Name = "ThirdParty";
                 MapListView.Nodes.Add(ThirdParty);
-                if (CollapseMod3ndParty == true)
+                if (ExpandThirdParty == true)
                 {
                     ThirdParty.Expand();
                 }
